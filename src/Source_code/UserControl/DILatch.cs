@@ -78,7 +78,7 @@ namespace LANNOTRA
                     lbHiLatch[i].ForeColor = Color.White;
                     lbHiLatch[i].BackColor = Color.DarkGreen;
                     lbHiLatch[i].Location = new Point(lbHiLatchDI.Left + lbHiLatchDI.Width, lbHiLatchDI.Top);
-                    this.Controls.Add((Control)lbHiLatch[i]);
+                    this.Controls.Add(lbHiLatch[i]);
 
                     lbLoLatchDI.Top = lbHiLatchDI.Top + lbHiLatchDI.Height + 10;
 
@@ -90,7 +90,7 @@ namespace LANNOTRA
                     lbLoLatch[i].ForeColor = Color.White;
                     lbLoLatch[i].BackColor = Color.DarkGreen;
                     lbLoLatch[i].Location = new Point(lbLoLatchDI.Left + lbLoLatchDI.Width, lbLoLatchDI.Top);
-                    this.Controls.Add((Control)lbLoLatch[i]);
+                    this.Controls.Add(lbLoLatch[i]);
 
                     btnClrLatch.Left = lbLoLatch[i].Left;
                     btnClrLatch.Top = lbLoLatchDI.Top + lbLoLatchDI.Height + 10;
@@ -113,7 +113,7 @@ namespace LANNOTRA
                         lbHiLatch[i].ForeColor = Color.White;
                         lbHiLatch[i].BackColor = Color.DarkGreen;
                         lbHiLatch[i].Location = new Point(orgX_Hi + i * (lbHiLatch[i].Width + posX), lbHiLatchDI.Top);
-                        this.Controls.Add((Control)lbHiLatch[i]);
+                        this.Controls.Add(lbHiLatch[i]);
                     }
 
                     lbLoLatchDI.Top = lbHiLatchDI.Top + lbHiLatchDI.Height + 10;
@@ -128,7 +128,7 @@ namespace LANNOTRA
                         lbLoLatch[j].ForeColor = Color.White;
                         lbLoLatch[j].BackColor = Color.DarkGreen;
                         lbLoLatch[j].Location = new Point(orgX_Lo + j * (lbHiLatch[j].Width + posX), lbLoLatchDI.Top);
-                        this.Controls.Add((Control)lbLoLatch[j]);
+                        this.Controls.Add(lbLoLatch[j]);
                     }
                     btnClrLatch.Left = orgX_Lo;
                     btnClrLatch.Top = lbLoLatchDI.Top + lbLoLatchDI.Height + 10;
@@ -155,7 +155,7 @@ namespace LANNOTRA
                         lbHiLatch[i].ForeColor = Color.White;
                         lbHiLatch[i].BackColor = Color.DarkGreen;
                         lbHiLatch[i].Location = new Point(lbHiLatchDI.Left + px * (lbHiLatch[i].Width + posX), lbHiLatchDI.Top + lbHiLatchDI.Height + 10 + py * (posY - 5));
-                        this.Controls.Add((Control)lbHiLatch[i]);
+                        this.Controls.Add(lbHiLatch[i]);
                     }
 
                     lbLoLatchDI.Left = lbHiLatchDI.Left;
@@ -174,7 +174,7 @@ namespace LANNOTRA
                         lbLoLatch[i].ForeColor = Color.White;
                         lbLoLatch[i].BackColor = Color.DarkGreen;
                         lbLoLatch[i].Location = new Point(lbHiLatchDI.Left + px * (lbLoLatch[i].Width + posX), lbLoLatchDI.Top + lbLoLatchDI.Height + 10 + py * (posY - 5));
-                        this.Controls.Add((Control)lbLoLatch[i]);
+                        this.Controls.Add(lbLoLatch[i]);
                     }
 
                     btnClrLatch.Left = lbHiLatchDI.Left;
