@@ -272,7 +272,7 @@ namespace LANNOTRA
 
                 for (int i = 0; i < gIO.module.diCh; i++)
                 {
-                    SetCorlor(lbHiLatch[i], check[i]);
+                    SetColor(lbHiLatch[i], check[i]);
                 }
             }
             return retValue;
@@ -291,7 +291,7 @@ namespace LANNOTRA
 
                 for (int i = 0; i < gIO.module.diCh; i++)
                 {
-                    SetCorlor(lbLoLatch[i], check[i]);
+                    SetColor(lbLoLatch[i], check[i]);
                 }
             }
             return retValue;
@@ -300,7 +300,7 @@ namespace LANNOTRA
 
         #region Common Function
 
-        private void SetCorlor(Label di, byte on)
+        private void SetColor(Label di, byte on)
         {
             if (on == 1)
             {
