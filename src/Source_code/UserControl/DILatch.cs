@@ -32,7 +32,7 @@ namespace LANNOTRA
 
             onColor = Color.Lime;
             onForeColor = Color.DimGray;
-            offColor = Color.FromArgb(0, 64, 00);
+            offColor = Color.FromArgb(0, 64, 0);
             offForeColor = Color.LightGray;
 
             InitializeComponent();
